@@ -8,11 +8,20 @@ namespace Example
     /// <summary>
     /// Does the host's part: Example.exe ACTION "key=value;..." calls the custom action ACTION with
     /// a Session on standard output, then prints the ActionResult. Exit code 0 only for Success.
+    /// Example.exe GetServiceStatus NAME prints the service's status.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
+            // The library's public query, for a caller outside the installer: throws when the
+            // service is not installed.
+            if (args[0] == nameof(SystemHelper.GetServiceStatus))
+            {
+                Console.WriteLine(SystemHelper.GetServiceStatus(args[1]));
+                return 0;
+            }
+
             var action = typeof(CustomActions).GetMethod(args[0], BindingFlags.Public | BindingFlags.Static);
             if (action == null || action.GetCustomAttribute<CustomActionAttribute>() == null)
             {
