@@ -15,7 +15,7 @@ namespace Microsoft.Deployment.WindowsInstaller
 
     public enum InstallMessage { ActionStart, Progress }
 
-    public enum MessageResult { None, OK }
+    public enum MessageResult { OK }
 
     public class Record
     {
