@@ -20,6 +20,7 @@ namespace SelveVik.Installer.AD.Connector.CustomActions
                 foreach(var item in proc)
                 {
                     item.Kill();
+                    item.WaitForExit();
                 }
                 return true;
             }
