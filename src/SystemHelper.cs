@@ -16,8 +16,8 @@ namespace SelveVik.Installer.AD.Connector.CustomActions
         {
             try
             {
-                var proc = Process.GetProcessesByName(processName);
-                foreach(var item in proc)
+                var processes = Process.GetProcessesByName(processName);
+                foreach(var item in processes)
                 {
                     item.Kill();
                     item.WaitForExit();
@@ -85,7 +85,7 @@ namespace SelveVik.Installer.AD.Connector.CustomActions
         /// </summary>
         public static bool StopService(string serviceName)
         {
-            var fileUninstalled = false;
+            var serviceStopped = false;
             using (var service = new ServiceController(serviceName))
             {
                 try
@@ -95,19 +95,19 @@ namespace SelveVik.Installer.AD.Connector.CustomActions
                         service.Stop();
                         service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                         service.Refresh();
-                        fileUninstalled = service.Status == ServiceControllerStatus.Stopped;
+                        serviceStopped = service.Status == ServiceControllerStatus.Stopped;
                     }
                     else
                     {
-                        fileUninstalled = true;
+                        serviceStopped = true;
                     }
                 }
                 catch (Exception)
                 {
-                    fileUninstalled = false;
+                    serviceStopped = false;
                 }
             }
-            return fileUninstalled;
+            return serviceStopped;
         }
 
         public static bool ServiceExists(string serviceName)
