@@ -27,26 +27,26 @@ namespace SelveVik.Installer.AD.Connector.CustomActions
             IncrementProgressBar(session, 1);
         }
 
-        private static MessageResult ResetProgressBar(Session session, int totalStatements)
+        private static MessageResult ResetProgressBar(Session session, int totalTicks)
         {
             //setup Record for the Call ProgressBar
             var rec = new Record(3);
             // Progress record field 1 of 0 means reset; field 3 must be 0 for the bar to move
             // forward.
             rec[1] = 0; //reset
-            rec[2] = totalStatements; //total ticks
+            rec[2] = totalTicks; //total ticks
             rec[3] = 0; //pBForward, needs to be zero
 
             //run ResetProgressbar message
             return session.Message(InstallMessage.Progress, rec);
         }
 
-        private static MessageResult IncrementProgressBar(Session session, int progressPercentage)
+        private static MessageResult IncrementProgressBar(Session session, int ticks)
         {
             var rec = new Record(3);
             // Field 1 of 2 means increment the bar by field 2 ticks.
             rec[1] = 2;
-            rec[2] = progressPercentage; //the number of ticks to increment
+            rec[2] = ticks; //the number of ticks to increment
             rec[3] = 0;
 
             //run ProgressbarIncrementBy message
