@@ -20,6 +20,8 @@ public class ProcessTests
         {
             processes.Add(Process.Start(path, "60"));
         }
+        // Process.Start can return before the copy has taken its name, and the action would miss it.
+        for (var i = 0; i < 50 && Process.GetProcessesByName(name).Length < count; i++) System.Threading.Thread.Sleep(100);
         return processes;
     }
 
